@@ -447,7 +447,7 @@ namespace CaoProv.Redmine.Issues
 			List<string> nameList = new List<string>();
 			foreach (SystemVariableInfo s in systemVariableMap.Keys)
 			{
-				if (s.ParentObject == ParentObjectType.CaoProvController)
+				if (s.ParentObject == ParentObjectType.Controller)
 				{
 					nameList.Add(s.Name);
 				}
