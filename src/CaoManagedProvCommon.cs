@@ -92,9 +92,9 @@ namespace CaoProv.Redmine.Issues
 			}
 			else
 			{
-				// Numbers use the current culture, so on a machine whose decimal separator is a
-				// comma 1.5 is written as "1,5", which is not valid JSON.
-				builder.Append(Convert.ToString(val));
+				// Numbers use the invariant culture, so 1.5 is written as "1.5" whatever the
+				// machine's decimal separator is.
+				builder.Append(Convert.ToString(val, System.Globalization.CultureInfo.InvariantCulture));
 			}
 			return builder.ToString();
 		}

@@ -39,11 +39,11 @@ namespace CaoProv.Redmine.Issues
 			, { ".wav", "audio/x-wav" }
 			, { ".mid", "audio/midi" }
 			, { ".midi", "audio/midi" }
-			, { ".mmf", "application-x-smaf" }
-			, { ".mpg", "video-mpeg" }
-			, { ".mpeg", "video-mpeg" }
+			, { ".mmf", "application/x-smaf" }
+			, { ".mpg", "video/mpeg" }
+			, { ".mpeg", "video/mpeg" }
 			, { ".wmv", "video/x-ms-wmv" }
-			, { ".swf", "applicaiton-x-shockwave-flash" }
+			, { ".swf", "application/x-shockwave-flash" }
 			, { ".3g2", "video/3gpp2" }
 			, { ".zip", "application/zip" }
 			, { ".lha", "application/x-lzh" }

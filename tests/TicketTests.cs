@@ -133,13 +133,13 @@ namespace CaoProv.Redmine.Issues.Tests
 		public void AttachmentsAreUploadedAtTheNextApply()
 		{
 			var ticket = Provider.NewTicket(_controller, "with files");
-			ticket.Execute("RegistAttachmentFile", new object[] { Encoding.ASCII.GetBytes("frames"), "notes.txt" });
+			ticket.Execute("RegistAttachmentFile", new object[] { Encoding.ASCII.GetBytes("frames"), "clip.mpg" });
 			ticket.Execute("RegistAttachmentFile", new object[] { Encoding.ASCII.GetBytes("a;b"), "log.dat", "cell log", "text/csv" });
 			Assert.Throws<ArgumentException>(() => ticket.Execute("RegistAttachmentFile", new object[] { "not bytes", "x.txt" }));
 			Assert.Throws<ArgumentException>(() => ticket.Execute("RegistAttachmentFile", new object[] { new byte[1] }));
 			ticket.Execute("Apply", null);
 			string json = Provider.Rest("issues/" + Get(ticket, "@ID") + ".json?include=attachments");
-			Assert.Contains("\"filename\":\"notes.txt\",\"filesize\":6,\"content_type\":\"text/plain\",\"description\":\"\"", json);
+			Assert.Contains("\"filename\":\"clip.mpg\",\"filesize\":6,\"content_type\":\"video/mpeg\",\"description\":\"\"", json);
 			Assert.Contains("\"filename\":\"log.dat\",\"filesize\":3,\"content_type\":\"text/csv\",\"description\":\"cell log\"", json);
 		}
 
@@ -150,6 +150,24 @@ namespace CaoProv.Redmine.Issues.Tests
 			Assert.Equal(25, names.Length);
 			Assert.Contains("@ID", names);
 			Assert.Contains("@ParentIssueId", names);
+		}
+
+		[Fact]
+		public void NumbersAreSentInTheInvariantCulture()
+		{
+			var ticket = Provider.NewTicket(_controller, "hours");
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Set(ticket, "@EstimatedHours", 1.5);
+				ticket.Execute("Apply", null);
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
+			Assert.Equal(1.5, Get(ticket, "@EstimatedHours"));
 		}
 
 		[Fact]
