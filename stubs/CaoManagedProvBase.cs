@@ -53,7 +53,7 @@ namespace ORiN2.ManagedCaoProvBase
 		/// <summary>
 		/// Releases the object as the engine does when its user lets go of it.
 		/// </summary>
-		public virtual void Dispose()
+		public void Dispose()
 		{
 			DisposeManagedObjects();
 			DisposeUnmanagedObjects();

@@ -5,22 +5,13 @@ using System.Text;
 using System.Threading;
 using ORiN2.ManagedCaoProvBase;
 using Xunit;
+using static CaoProv.Redmine.Issues.Tests.Provider;
 
 namespace CaoProv.Redmine.Issues.Tests
 {
 	public class TicketTests
 	{
 		readonly CaoManagedProvControllerBase _controller = Provider.Connect();
-
-		object Get(CaoManagedProvExtensionBase ticket, string name)
-		{
-			return Provider.Get(ticket, name);
-		}
-
-		void Set(CaoManagedProvExtensionBase ticket, string name, object value)
-		{
-			Provider.Set(ticket, name, value);
-		}
 
 		CaoManagedProvExtensionBase Open(object id)
 		{
