@@ -69,9 +69,9 @@ namespace CaoProv.Redmine.Issues
 			}
 			else if (val is DateTime)
 			{
-				// Dates are written as date only, e.g. "2020-01-31", so the time of day is
-				// dropped.
-				builder.Append(String.Format("\"{0:yyyy-MM-dd}\"", val));
+				// Dates are written as date only, e.g. "2020-01-31", in the invariant culture,
+				// so the time of day is dropped and the year is Gregorian.
+				builder.Append(String.Format(System.Globalization.CultureInfo.InvariantCulture, "\"{0:yyyy-MM-dd}\"", val));
 			}
 			else if (val is string)
 			{

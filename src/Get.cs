@@ -64,19 +64,19 @@ namespace CaoProv.Redmine.Issues
         {
             get
             {
-                // Null and empty both read as "no date"; any other text goes to DateTime.Parse and
-                // throws if it cannot be parsed.
+                // Null and empty both read as "no date"; any other text goes to DateTime.Parse in
+                // the invariant culture and throws if it cannot be parsed.
                 if (!string.IsNullOrEmpty(_startDate))
                 {
-                    return DateTime.Parse(_startDate);
+                    return DateTime.Parse(_startDate, System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 return null;
             }
             set
             {
-                // The setter stores DateTime.ToString() under the current culture, so what it
-                // writes is whatever DateTime.Parse accepts, not a fixed wire format.
+                // The setter stores DateTime.ToString() under the current culture, not a fixed
+                // wire format, so the getter may not read it back under every culture.
                 this._startDate = value == null ? null : value.ToString();
             }
         }
@@ -89,7 +89,7 @@ namespace CaoProv.Redmine.Issues
             {
                 if (!string.IsNullOrEmpty(_dueDate))
                 {
-                    return DateTime.Parse(_dueDate);
+                    return DateTime.Parse(_dueDate, System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 return null;

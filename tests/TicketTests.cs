@@ -144,21 +144,26 @@ namespace CaoProv.Redmine.Issues.Tests
 		}
 
 		[Fact]
-		public void NumbersAreSentInTheInvariantCulture()
+		public void NumbersAndDatesAreSentAndReadInTheInvariantCulture()
 		{
 			var ticket = Provider.NewTicket(_controller, "hours");
 			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
-			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
 			try
 			{
+				Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
 				Set(ticket, "@EstimatedHours", 1.5);
 				ticket.Execute("Apply", null);
+				Thread.CurrentThread.CurrentCulture = new CultureInfo("th-TH");
+				Set(ticket, "@StartDate", new DateTime(2026, 12, 10));
+				ticket.Execute("Apply", null);
+				Assert.Equal(new DateTime(2026, 12, 10), Get(ticket, "@StartDate"));
 			}
 			finally
 			{
 				Thread.CurrentThread.CurrentCulture = culture;
 			}
 			Assert.Equal(1.5, Get(ticket, "@EstimatedHours"));
+			Assert.Contains("\"start_date\":\"2026-12-10\"", Provider.Rest("issues/" + Get(ticket, "@ID") + ".json"));
 		}
 
 		[Fact]
