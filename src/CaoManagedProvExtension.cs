@@ -360,10 +360,11 @@ namespace CaoProv.Redmine.Issues
                 return null;
 
             // Each queued file is uploaded first to obtain a token. The tokens travel with the
-            // issue in the same request.
+            // issue in the same request. A file leaves the queue once its token is kept, so an
+            // Apply that failed uploads only the rest and sends each token once when called again.
             if (_updateData.Issue.UploadInfoList != null)
             {
-                foreach(var uploadInfo in _updateData.Issue.UploadInfoList)
+                foreach(var uploadInfo in _updateData.Issue.UploadInfoList.ToList())
                 {
                     try
                     {
@@ -377,10 +378,11 @@ namespace CaoProv.Redmine.Issues
                             Description = uploadInfo.Description,
                             ContextType = uploadInfo.ContentsType,
                         });
+                        _updateData.Issue.UploadInfoList.Remove(uploadInfo);
                     }
                     catch
                     {
-                        _updateData.Issue.Uploads = null;
+                        throw;
                     }
                 }
             }

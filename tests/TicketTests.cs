@@ -132,6 +132,21 @@ namespace CaoProv.Redmine.Issues.Tests
 			string json = Provider.Rest("issues/" + Get(ticket, "@ID") + ".json?include=attachments");
 			Assert.Contains("\"filename\":\"clip.mpg\",\"filesize\":6,\"content_type\":\"video/mpeg\",\"description\":\"\"", json);
 			Assert.Contains("\"filename\":\"log.dat\",\"filesize\":3,\"content_type\":\"text/csv\",\"description\":\"cell log\"", json);
+
+			// A file the server refuses (over its 5 MB default) stops Apply instead of saving the ticket without it.
+			ticket.Execute("RegistAttachmentFile", new object[] { Encoding.ASCII.GetBytes("ok"), "small.txt" });
+			ticket.Execute("RegistAttachmentFile", new object[] { new byte[6 * 1024 * 1024], "big.bin" });
+			Assert.Throws<ArgumentException>(() => ticket.Execute("Apply", "with a file too big"));
+			Assert.DoesNotContain("with a file too big", Provider.Rest("issues/" + Get(ticket, "@ID") + ".json?include=journals"));
+
+			// After a refused create, the next Apply attaches each file once.
+			ticket.Execute("CreateNew", Provider.ProjectId(_controller, "CAO project 1"));
+			ticket.Execute("RegistAttachmentFile", new object[] { Encoding.ASCII.GetBytes("once"), "once.txt" });
+			Assert.Throws<ArgumentException>(() => ticket.Execute("Apply", null));
+			Set(ticket, "@Subject", "retried");
+			ticket.Execute("Apply", null);
+			json = Provider.Rest("issues/" + Get(ticket, "@ID") + ".json?include=attachments");
+			Assert.Single(json.Split(new[] { "\"filename\":\"once.txt\"" }, StringSplitOptions.None).Skip(1));
 		}
 
 		[Fact]
