@@ -376,7 +376,7 @@ namespace CaoProv.Redmine.Issues
                             Token = token,
                             Filename = uploadInfo.Filename,
                             Description = uploadInfo.Description,
-                            ContextType = uploadInfo.ContentsType,
+                            ContentType = uploadInfo.ContentType,
                         });
                         _updateData.Issue.UploadInfoList.Remove(uploadInfo);
                     }
@@ -500,7 +500,7 @@ namespace CaoProv.Redmine.Issues
                      Data = data,
                      Filename = filename,
                      Description = desc,
-                     ContentsType = type,
+                     ContentType = type,
                  }
                 );
 

@@ -12,7 +12,7 @@ namespace CaoProv.Redmine.Issues
     {
         public String Filename { set; get; }
         public String Description { set; get; }
-        public String ContentsType { set; get; }
+        public String ContentType { set; get; }
         public Byte[] Data { set; get; }
     }
 
@@ -36,12 +36,8 @@ namespace CaoProv.Redmine.Issues
         public String Filename { set; get; }
         [DataMember(Name = "description")]
         public String Description { set; get; }
-        /// <summary>
-        /// Property name differs from the JSON key "content_type"; the key is what goes on the
-        /// wire.
-        /// </summary>
         [DataMember(Name = "content_type")]
-        public String ContextType { set; get; }
+        public String ContentType { set; get; }
 
     }
 
