@@ -527,8 +527,7 @@ namespace CaoProv.Redmine.Issues
 		{
 			List<GetProjectData> projectList = new List<GetProjectData>();
 
-			DataContractJsonSerializer getProjectListSerializer = new DataContractJsonSerializer(typeof(GetProjectListData));
-			GetProjectListData getProjectListResult = new GetProjectListData();
+			GetProjectListData getProjectListResult;
 			// Pages through projects 25 at a time until the offset reaches the server's total
 			// count; with 60 projects the offsets are 0, 25 and 50.
 			int offset = 0;
@@ -537,7 +536,7 @@ namespace CaoProv.Redmine.Issues
 				// GET /projects.json プロジェクトの一覧を取得する
 				// リクエストパラメータ
 				// http://www.redmine.org/projects/redmine/wiki/Rest_api Resource Projects [#Listing-projects]
-				getProjectListResult = this.ExecuteRequest<GetProjectListData>("GET", "projects.json", String.Format("limit={0}&offset={1}", 25, offset), (JsonData)null);
+				getProjectListResult = this.ExecuteRequest<GetProjectListData>("GET", "projects.json", String.Format("limit={0}&offset={1}", 25, offset), null);
 				if (getProjectListResult != null && getProjectListResult.Projects != null)
 				{
 					projectList.AddRange(getProjectListResult.Projects);
@@ -582,7 +581,7 @@ namespace CaoProv.Redmine.Issues
 
 		private object ExecuteGetTrackers(string command, object param)
 		{
-			TrackerListData trackerListObj = this.ExecuteRequest<TrackerListData>("GET", "trackers.json", null, (JsonData)null);
+			TrackerListData trackerListObj = this.ExecuteRequest<TrackerListData>("GET", "trackers.json", null, null);
 			// A response with no trackers list makes this throw before the map is refilled.
 			CreateObjectMap(trackerListObj.Trackers, this._trackerMap);
 			return ToFieldListResultData(trackerListObj.Trackers);
@@ -590,7 +589,7 @@ namespace CaoProv.Redmine.Issues
 
 		private object ExecuteGetStatuses(string command, object param)
 		{
-			StatusListData statusListObj = this.ExecuteRequest<StatusListData>("GET", "issue_statuses.json", null, (JsonData)null);
+			StatusListData statusListObj = this.ExecuteRequest<StatusListData>("GET", "issue_statuses.json", null, null);
 			CreateObjectMap(statusListObj.Statuses, this._statusMap);
 			return ToFieldListResultData(statusListObj.Statuses);
 		}
@@ -607,7 +606,7 @@ namespace CaoProv.Redmine.Issues
 		{
 			// The parameter is formatted into the path as is, so it must be a project ID or
 			// identifier; a null parameter gives "projects//issue_categories.json".
-			CategoryListData listObj = this.ExecuteRequest<CategoryListData>("GET", String.Format("projects/{0}/issue_categories.json", param), null, (JsonData)null);
+			CategoryListData listObj = this.ExecuteRequest<CategoryListData>("GET", String.Format("projects/{0}/issue_categories.json", param), null, null);
 			if (categoryMap != null)
 			{
 				CreateObjectMap(listObj.Categories, categoryMap);
