@@ -158,7 +158,7 @@ namespace CaoProv.Redmine.Issues
 		{
 			return new ResetableValue<T>()
 			{
-				RawValue = val != null ? val.Value : (T?)null,
+				RawValue = val,
 			};
 		}
 		public bool IsReset { get; set; }
@@ -167,7 +167,7 @@ namespace CaoProv.Redmine.Issues
 
 		object IResetableValue.ObjectValue
 		{
-			get { return HasValue ? RawValue : (T?)null; }
+			get { return RawValue; }
 		}
 
 		#endregion
