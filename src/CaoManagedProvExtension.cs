@@ -366,24 +366,17 @@ namespace CaoProv.Redmine.Issues
             {
                 foreach(var uploadInfo in _updateData.Issue.UploadInfoList.ToList())
                 {
-                    try
+                    string token = _parent.ExecuteUploadFile(uploadInfo.Data);
+                    if (_updateData.Issue.Uploads == null)
+                        _updateData.Issue.Uploads = new List<UploadFileData>();
+                    _updateData.Issue.Uploads.Add(new UploadFileData
                     {
-                        string token = _parent.ExecuteUploadFile(uploadInfo.Data);
-                        if (_updateData.Issue.Uploads == null)
-                            _updateData.Issue.Uploads = new List<UploadFileData>();
-                        _updateData.Issue.Uploads.Add(new UploadFileData
-                        {
-                            Token = token,
-                            Filename = uploadInfo.Filename,
-                            Description = uploadInfo.Description,
-                            ContentType = uploadInfo.ContentType,
-                        });
-                        _updateData.Issue.UploadInfoList.Remove(uploadInfo);
-                    }
-                    catch
-                    {
-                        throw;
-                    }
+                        Token = token,
+                        Filename = uploadInfo.Filename,
+                        Description = uploadInfo.Description,
+                        ContentType = uploadInfo.ContentType,
+                    });
+                    _updateData.Issue.UploadInfoList.Remove(uploadInfo);
                 }
             }
 
