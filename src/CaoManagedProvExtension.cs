@@ -52,7 +52,7 @@ namespace CaoProv.Redmine.Issues
             // non-numeric value raises FormatException.
             if (opt.ContainsKey("IssueID"))
             {
-                GetIssueData(Convert.ToInt32(opt["IssueID"]));
+                LoadIssueData(Convert.ToInt32(opt["IssueID"]));
             }
             else if (opt.ContainsKey("ProjectID"))
             {
@@ -70,7 +70,7 @@ namespace CaoProv.Redmine.Issues
             RegistExecuteFunction("RegistAttachmentFile", ExecuteRegistAttachmentFile);
         }
 
-        void GetIssueData(int issueId)
+        void LoadIssueData(int issueId)
         {
             _getData = _parent.ExecuteRequest<GetData>("GET", string.Format("issues/{0}.json", issueId), null, null);
 
@@ -403,7 +403,7 @@ namespace CaoProv.Redmine.Issues
 
                 // Reloading after the PUT makes reads reflect server values, including names for
                 // changed IDs. It also clears pending edits and the attachment queue.
-                GetIssueData(_getData.Issue.ID.Value);
+                LoadIssueData(_getData.Issue.ID.Value);
             }
             _updated = false;
 
@@ -413,7 +413,7 @@ namespace CaoProv.Redmine.Issues
         object ExecuteLoad(string command, object param)
         {
             // param must convert to an integer issue id. Any pending edits are lost.
-            GetIssueData(Convert.ToInt32(param));
+            LoadIssueData(Convert.ToInt32(param));
 
             return null;
         }
