@@ -152,15 +152,15 @@ namespace CaoProv.Redmine.Issues
         /// Same precedence as GetId, applied to plain nullable values such as dates, ratio and
         /// hours.
         /// </summary>
-        object GetValue<T>(ResetableValue<T> id, T? data) where T : struct
+        object GetValue<T>(ResetableValue<T> value, T? data) where T : struct
         {
-            if (id == null || !id.HasValue && !id.IsReset)
+            if (value == null || !value.HasValue && !value.IsReset)
             {
                 return data;
             }
 
-            if (id.HasValue)
-                return id.Value;
+            if (value.HasValue)
+                return value.Value;
 
             return null;
         }
